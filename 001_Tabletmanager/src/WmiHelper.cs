@@ -4,6 +4,11 @@ using System.Text;
 
 namespace Tablet_Manager
 {
+    /// <summary>
+    /// This wraps the MSI_ACPI firmware object in root\WMI. Each call passes a 32-byte buffer: byte
+    /// 0 is the offset and byte 1 the value. In the reply, byte 0 equal to 0x01 means success and
+    /// byte 1 carries the data that was read.
+    /// </summary>
     public class WmiHelper
     {
         private ManagementObject _moClassInstance;
@@ -391,6 +396,8 @@ namespace Tablet_Manager
         /// </summary>
         public void CreateParamsInstance()
         {
+            // AMW0 & AMW3 BIOS DLL on same GetMethodParameters function,
+            // so we just need to get once and store for reusing later.
             Boolean result = false;
 
             // Get Set_Data input parameters
@@ -419,6 +426,7 @@ namespace Tablet_Manager
             if (!result)
             {
                 // use input parameter by executing "Get_WMI" methods default value
+                // Some of the (old) DLL doesn't support the GetMethodParameters function, so we do it a different way
                 try
                 {
                     lock (this)

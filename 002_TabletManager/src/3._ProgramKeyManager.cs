@@ -1,3 +1,5 @@
+using Tablet_manager;
+
 namespace Tablet_Manager
 {
     #region ProgramKey 程式按鍵管理
@@ -58,11 +60,9 @@ namespace Tablet_Manager
             GetSettingsFromIni();
             // The WMI helper held by the application is reused when present, so only one
             // connection to the firmware object is opened. Construction needs a running WPF App.
-            App app = (App)System.Windows.Application.Current;
-
-            if (app.wmiHelper != null)
+            if (App.Wmi != null)
             {
-                wmiHelper = app.wmiHelper;
+                wmiHelper = App.Wmi;
             }
             else
             {
