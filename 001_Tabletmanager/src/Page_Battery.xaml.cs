@@ -147,7 +147,7 @@ namespace Tablet_manager
             if (BatteryInfo.EcRamOffset == 0xEE)
             {
                 // From this page the recharge offset is always Offset_0.
-                applySucceeded = BatteryInfo.ApplyBatteryChargingSettings_0xEE((BatteryInfo.enum_BatteryUpperLimit)Button_Limit.Tag, BatteryInfo.enum_RechargeOffset.Offset_0);
+                applySucceeded = BatteryInfo.ApplyBatteryChargingSettings_0xEE((BatteryInfo.enum_BatteryUpperLimit)(byte)Button_Limit.Tag, BatteryInfo.enum_RechargeOffset.Offset_0);
                 
             }
             else if (BatteryInfo.EcRamOffset == 0xD7)

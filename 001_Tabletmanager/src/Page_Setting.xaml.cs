@@ -75,7 +75,7 @@ namespace Tablet_manager
             bool b;
             if (bool.TryParse(App.SysIni.Read("FanControl_Supported", "Fan1", "false"), out b) && b)
             {
-                BatteryInfo.GetSettingsFromIni();
+                FanControl.init();
             }
         }
     }
