@@ -21,10 +21,17 @@ namespace Tablet_manager
         /// </summary>
         public static void GetSettingsFromIni()
         {
+            // byte.Parse throws on text that is not a number from 0 to 255. Unlike the lines
+            // below, these indexes have no fallback. They are read first, so the levels below go to
+            // the model's own controller indexes.
+            FanSpeedSetting.EcRamIndex_FSP1 = byte.Parse(App.SysIni.Read("FanControl_Index", "T1","115"));
+            FanSpeedSetting.EcRamIndex_FSP2 = byte.Parse(App.SysIni.Read("FanControl_Index", "T2","116"));
+            FanSpeedSetting.EcRamIndex_FSP3 = byte.Parse(App.SysIni.Read("FanControl_Index", "T3","117"));
+            FanSpeedSetting.EcRamIndex_FSP4 = byte.Parse(App.SysIni.Read("FanControl_Index", "T4", "118"));
+            FanSpeedSetting.EcRamIndex_FSP5 = byte.Parse(App.SysIni.Read("FanControl_Index", "T5", "119"));
+
             // Each assignment goes through the property setter, so loading also writes the level
-            // to the controller and writes it back to Setting.ini. At this point the controller
-            // indexes still hold their initial values 115 to 119. Indexes read from Sys.ini
-            // further down apply only to later writes.
+            // to the controller and writes it back to Setting.ini.
             FanSpeedSetting.T5 = byte.TryParse(App.SettingIni.Read("FanSpeedSetting", "T5", "100"), out byte t5) ? t5 : (byte)100;
             FanSpeedSetting.T4 = byte.TryParse(App.SettingIni.Read("FanSpeedSetting", "T4", "70"), out byte t4) ? t4 : (byte)70;
             FanSpeedSetting.T3 = byte.TryParse(App.SettingIni.Read("FanSpeedSetting", "T3", "50"), out byte t3) ? t3 : (byte)50;
@@ -54,13 +61,6 @@ namespace Tablet_manager
 
  
            
-            // byte.Parse throws on text that is not a number from 0 to 255. Unlike the lines
-            // above, these indexes have no fallback.
-            FanSpeedSetting.EcRamIndex_FSP1 = byte.Parse(App.SysIni.Read("FanControl_Index", "T1","115"));
-            FanSpeedSetting.EcRamIndex_FSP2 = byte.Parse(App.SysIni.Read("FanControl_Index", "T2","116"));
-            FanSpeedSetting.EcRamIndex_FSP3 = byte.Parse(App.SysIni.Read("FanControl_Index", "T3","117"));
-            FanSpeedSetting.EcRamIndex_FSP4 = byte.Parse(App.SysIni.Read("FanControl_Index", "T4", "118"));
-            FanSpeedSetting.EcRamIndex_FSP5 = byte.Parse(App.SysIni.Read("FanControl_Index", "T5", "119"));
 
         }
 
