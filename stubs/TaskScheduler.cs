@@ -26,10 +26,7 @@ namespace TaskScheduler
         IRegisteredTask RegisterTaskDefinition(string path, ITaskDefinition definition, int flags, object userId, object password, _TASK_LOGON_TYPE logonType, object sddl);
     }
 
-    public interface IRegisteredTask
-    {
-        ITaskDefinition Definition { get; }
-    }
+    public interface IRegisteredTask { }
 
     public interface ITaskDefinition
     {

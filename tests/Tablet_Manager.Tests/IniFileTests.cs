@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Tablet_Manager;
 using Xunit;
 
 namespace Tablet_Manager.Tests

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Tablet_Manager;
 using Xunit;
 
 namespace Tablet_Manager.Tests

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Tablet_manager;
-using Tablet_Manager;
 using Xunit;
 
 namespace Tablet_Manager.Tests
