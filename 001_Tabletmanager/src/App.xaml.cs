@@ -63,7 +63,15 @@ namespace Tablet_manager
                     ProcessStartInfo processStartInfo = new ProcessStartInfo(Service_Name);
                     processStartInfo.UseShellExecute = true;
                     processStartInfo.Verb = "runas";
-                    Process.Start(processStartInfo);
+                    // Declining the elevation prompt throws; the app then starts without the
+                    // service.
+                    try
+                    {
+                        Process.Start(processStartInfo);
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                    }
                 }
 
                 // A zero timeout returns at once. False means another instance holds the mutex, so

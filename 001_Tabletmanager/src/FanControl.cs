@@ -71,8 +71,8 @@ namespace Tablet_manager
         public static class CurrentFanSpeed
         {
             /// <summary>
-            /// Returns 0 when either register read fails, when no WMI object exists, or when the
-            /// two readings are equal.
+            /// Returns 0 when either register read fails, when no WMI object exists, or when both
+            /// readings are zero.
             /// </summary>
             public static double CurrentFanRpm
             {
@@ -81,9 +81,9 @@ namespace Tablet_manager
 
                     if (GetCurrentFanSpeed())
                     {
-                        // Both readings are bytes, so the difference after Math.Abs lies between 0
-                        // and 255. Equal readings give 0 RPM.
-                        int CurrentFanRpm_Period = EcRamValue_CurrentFanSpeed_High - EcRamValue_CurrentFanSpeed_Low;
+                        // The two readings are the high and low bytes of one period count. A zero
+                        // count gives 0 RPM.
+                        int CurrentFanRpm_Period = (EcRamValue_CurrentFanSpeed_High << 8) + EcRamValue_CurrentFanSpeed_Low;
 
                         CurrentFanRpm_Period = Math.Abs(CurrentFanRpm_Period);
                         if (CurrentFanRpm_Period <= 0)
@@ -93,8 +93,8 @@ namespace Tablet_manager
                         else
                         {
                             // The period is scaled by 2 and then by 62.5 to get microseconds. With
-                            // readings 10 and 4, the period is 6 and 6 * 2 * 62.5 = 750. The
-                            // result is 60,000,000 / 750 = 80,000 RPM.
+                            // readings 0 and 240, the period is 240 and 240 * 2 * 62.5 = 30,000.
+                            // The result is 60,000,000 / 30,000 = 2,000 RPM.
                             double CurrentFanRpm_Period_mSec = CurrentFanRpm_Period * 2 * 62.5;
                             if (CurrentFanRpm_Period_mSec == 0)
                             {

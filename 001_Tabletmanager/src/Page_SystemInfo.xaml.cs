@@ -33,7 +33,8 @@ namespace Tablet_manager
         {
             try
             {
-                // ModelSupport requires the BIOS version to contain this ini value.
+                // ModelSupport requires the BIOS version to contain this ini value, which must not
+                // be empty.
                 string keyString = App.SysIni.Read("System", "ModelName", "");
                 using (var searcher = new ManagementObjectSearcher(scope, new SelectQuery("SELECT Model FROM Win32_ComputerSystem")))
                 {
@@ -57,7 +58,7 @@ namespace Tablet_manager
                 }
 
                 //Check if support this app.
-                if (cachedBiosVersion.Contains(keyString))
+                if (keyString != "" && cachedBiosVersion.Contains(keyString))
                 {
                     ModelSupport = true;
                 }

@@ -282,8 +282,8 @@ namespace Tablet_Manager
                 myData.SetPropertyValue("Bytes", myData_Bytes);
 
                 tmpInParams.SetPropertyValue("Data", myData);
-                // 執行方法 Set_Data
-                ManagementBaseObject result_Set = _moClassInstance.InvokeMethod("Set_Data", tmpInParams, null);
+                // 執行方法 Set_SMBUS
+                ManagementBaseObject result_Set = _moClassInstance.InvokeMethod("Set_SMBUS", tmpInParams, null);
                 if (result_Set == null)
                 {
                     throw new Exception("未返回數據");

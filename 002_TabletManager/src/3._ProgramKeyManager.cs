@@ -112,17 +112,17 @@ namespace Tablet_Manager
 
         #region Get/Set
         /// <summary>
-        /// This always returns false; the individual write results are discarded.
+        /// True when every supported key with an offset is written.
         /// </summary>
         public bool ApplyProgramKeySettings()
         {
-            bool result = false;
+            bool result = true;
 
-                SetProgramKeyToEC(Fn1);
-                SetProgramKeyToEC(Fn2);
-                SetProgramKeyToEC(Fn3);
-                SetProgramKeyToEC(Fn4);
-                SetProgramKeyToEC(Fn5);
+                if (Fn1.isSupported && Fn1.EcRamOffset != 0x00) result &= SetProgramKeyToEC(Fn1);
+                if (Fn2.isSupported && Fn2.EcRamOffset != 0x00) result &= SetProgramKeyToEC(Fn2);
+                if (Fn3.isSupported && Fn3.EcRamOffset != 0x00) result &= SetProgramKeyToEC(Fn3);
+                if (Fn4.isSupported && Fn4.EcRamOffset != 0x00) result &= SetProgramKeyToEC(Fn4);
+                if (Fn5.isSupported && Fn5.EcRamOffset != 0x00) result &= SetProgramKeyToEC(Fn5);
 
             return result;
         }

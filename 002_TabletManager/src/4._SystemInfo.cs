@@ -50,8 +50,8 @@ namespace Tablet_Manager
                 }
 
                 // Support is decided by a substring match on the BIOS version. An empty or missing
-                // ModelName always matches, so every machine is then reported as supported.
-                if (cachedBiosVersion.Contains(ModelName))
+                // ModelName matches no machine.
+                if (ModelName != "" && cachedBiosVersion.Contains(ModelName))
                 {
                     ModelSupport = true;
                 }
