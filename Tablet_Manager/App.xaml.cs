@@ -164,7 +164,7 @@ namespace Tablet_manager
 
 
                 //creates a trigger that launch at user logon
-                ILogonTrigger trig = (ILogonTrigger)taskdefinition.Triggers.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON);
+                taskdefinition.Triggers.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON);
 
 
                 //create the action

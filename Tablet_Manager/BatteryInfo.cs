@@ -172,9 +172,7 @@ namespace Tablet_manager
             App.Wmi.Get_Data(0x47, out var data2);// 0x47: SMFI_BatCurLHByte_cmd
 
             // The short cast makes the reading signed: high 0xFC, low 0x18 gives -1000.
-            var Current = (short)((data2 << 8) + data1);
-
-            return Current;
+            return (short)((data2 << 8) + data1);
         }
 
         public static enum_BatteryUpperLimit BatteryUpperLimit { get; private set; }

@@ -37,7 +37,7 @@ namespace Tablet_manager
         public Page_TouchMode()
         {
             //返回true表示存在觸摸屏
-            bool bOpening = C_TouchMode.Init();          
+            C_TouchMode.Init();
 
             // The table must be built after InitializeComponent, because before it the RadioButton
             // fields are still null.

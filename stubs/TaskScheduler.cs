@@ -36,8 +36,6 @@ namespace TaskScheduler
         TaskSettings Settings { get; }
     }
 
-    public interface ILogonTrigger { }
-
     public interface IExecAction
     {
         string Path { get; set; }
@@ -122,7 +120,7 @@ namespace TaskScheduler
         public bool StartWhenAvailable { get; set; }
     }
 
-    public class LogonTrigger : ILogonTrigger { }
+    public class LogonTrigger { }
 
     public class ExecAction : IExecAction
     {
