@@ -95,14 +95,14 @@ namespace Tablet_manager
                             // The period is scaled by 2 and then by 62.5 to get microseconds. With
                             // readings 0 and 240, the period is 240 and 240 * 2 * 62.5 = 30,000.
                             // The result is 60,000,000 / 30,000 = 2,000 RPM.
-                            double CurrentFanRpm_Period_mSec = CurrentFanRpm_Period * 2 * 62.5;
-                            if (CurrentFanRpm_Period_mSec == 0)
+                            double CurrentFanRpm_Period_uSec = CurrentFanRpm_Period * 2 * 62.5;
+                            if (CurrentFanRpm_Period_uSec == 0)
                             {
                                 return 0;
                             }
                             else
                             {
-                                return 60000000.0 / CurrentFanRpm_Period_mSec;
+                                return 60000000.0 / CurrentFanRpm_Period_uSec;
                             }
                         }
                     }

@@ -51,13 +51,13 @@ namespace Tablet_manager
         {
             // A failed read leaves the defaults TouchEnable and Mode0, so an unreadable controller
             // shows as Finger.
-            C_TouchMode.GetTouchState(out C_TouchMode.enum_TouchState IsTouchEabled);
-            C_TouchMode.GetTouchMode(out C_TouchMode.enum_FingerGloveMode IsGloveMode);
+            C_TouchMode.GetTouchState(out C_TouchMode.enum_TouchState touchState);
+            C_TouchMode.GetTouchMode(out C_TouchMode.enum_FingerGloveMode fingerGloveMode);
             // Disabled takes priority over the glove setting. Only Mode1 counts as glove, so Mode0
             // and Mode2 both show as Finger; GetSettingsFromIni uses the same rule.
-            if (IsTouchEabled == C_TouchMode.enum_TouchState.TouchDisable)
+            if (touchState == C_TouchMode.enum_TouchState.TouchDisable)
                 Current_TouchMode = enum_TouchMode.Disable;
-            else if (IsGloveMode == C_TouchMode.enum_FingerGloveMode.Mode1)
+            else if (fingerGloveMode == C_TouchMode.enum_FingerGloveMode.Mode1)
                 Current_TouchMode = enum_TouchMode.Glover;
             else
                 Current_TouchMode = enum_TouchMode.Finger;
