@@ -85,7 +85,6 @@ namespace Tablet_manager
                         // count gives 0 RPM.
                         int CurrentFanRpm_Period = (EcRamValue_CurrentFanSpeed_High << 8) + EcRamValue_CurrentFanSpeed_Low;
 
-                        CurrentFanRpm_Period = Math.Abs(CurrentFanRpm_Period);
                         if (CurrentFanRpm_Period <= 0)
                         {
                             return 0;
